@@ -40,12 +40,12 @@ public partial class Collection : Control
             _allReceivedCollections.Clear();
             GlobalsHelper.Instance.ClearChildren(CollectionHolder);
 
-            Message message = Message.Create(MessageSendMode.Reliable, (ushort)GlobalsNetworking.ClientToServerId.CollectionGet);
+            Message message = Message.Create(MessageSendMode.Reliable, (ushort)ClientToServerId.CollectionGet);
             GlobalsNetworking.Instance._Client.Send(message);
         }
     }
 
-    [MessageHandler((ushort)GlobalsNetworking.ServerToClientId.CollectionGet)]
+    [MessageHandler((ushort)ServerToClientId.CollectionGet)]
     public static void GetCollectionData(Message message)
     {
         // Handlers are static, so the screen is reached through the instance set in _Ready; before
@@ -85,7 +85,7 @@ public partial class Collection : Control
         catch (Exception ex) { GD.PrintErr("COLLECTION CHUNK JSON ERROR: " + ex.Message); }
     }
 
-    [MessageHandler((ushort)GlobalsNetworking.ServerToClientId.CollectionDetailsResponse)]
+    [MessageHandler((ushort)ServerToClientId.CollectionDetailsResponse)]
     public static void OnCollectionDetailsResponse(Message message)
     {
         int collectionId = message.GetInt();
@@ -122,7 +122,7 @@ public partial class Collection : Control
         }
     }
 
-    [MessageHandler((ushort)GlobalsNetworking.ServerToClientId.CollectionClaimResponse)]
+    [MessageHandler((ushort)ServerToClientId.CollectionClaimResponse)]
     public static void OnCollectionClaimResponse(Message message)
     {
         bool hasError = message.GetBool();

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Godot;
 using Godot.NativeInterop;
 using Riptide;
-using static Globals;
 
 public partial class Shop : Control
 {
@@ -36,7 +35,7 @@ public partial class Shop : Control
     }
     private void SendRequest()
     {
-        Message message = Message.Create(MessageSendMode.Reliable, (ushort)InventoryClient.ClientToServerId.get_shop_request);
+        Message message = Message.Create(MessageSendMode.Reliable, (ushort)ClientToServerId.get_shop_request);
         GlobalsNetworking.Instance._Client.Send(message);
     }
 
@@ -68,7 +67,7 @@ public partial class Shop : Control
         _receivedShopItems.Clear();
     }
 
-    [MessageHandler((ushort)InventoryClient.ServerToClientId.shop_response)]
+    [MessageHandler((ushort)ServerToClientId.shop_response)]
     public static void OnGetRequestResponse(Message message)
     {
         // Handlers are static and fire even when this screen was freed. Writing the same checks in
@@ -104,7 +103,7 @@ public partial class Shop : Control
         _staticInstance.CallDeferred(nameof(_UpdateUIFromReceivedShopItems));
     }
 
-    [MessageHandler((ushort)InventoryClient.ServerToClientId.shop_inventory_chunk)]
+    [MessageHandler((ushort)ServerToClientId.shop_inventory_chunk)]
     public static void OnGetShopChunk(Message message)
     {
         if (_staticInstance == null || !GodotObject.IsInstanceValid(_staticInstance))

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Godot;
 using Godot.NativeInterop;
 using Riptide;
-using static Globals;
 
 public partial class Skins : Control
 {
@@ -35,7 +34,7 @@ public partial class Skins : Control
 
     private void SendRequest()
     {
-        Message message = Message.Create(MessageSendMode.Reliable, (ushort)InventoryClient.ClientToServerId.inventory_request);
+        Message message = Message.Create(MessageSendMode.Reliable, (ushort)ClientToServerId.inventory_request);
         GlobalsNetworking.Instance._Client.Send(message);
     }
 
@@ -73,7 +72,7 @@ public partial class Skins : Control
         _receivedSkins.Clear();
     }
 
-    [MessageHandler((ushort)InventoryClient.ServerToClientId.inventory_response)]
+    [MessageHandler((ushort)ServerToClientId.inventory_response)]
     public static void OnGetRequestResponse(Message message)
     {
         if (_staticInstance == null || !GodotObject.IsInstanceValid(_staticInstance))
@@ -107,7 +106,7 @@ public partial class Skins : Control
         _staticInstance.CallDeferred(nameof(_UpdateUIFromReceivedSkins));
     }
 
-    [MessageHandler((ushort)InventoryClient.ServerToClientId.skins_inventory_chunk)]
+    [MessageHandler((ushort)ServerToClientId.skins_inventory_chunk)]
     public static void OnGetInventoryChunk(Message message)
     {
         if (_staticInstance == null || !GodotObject.IsInstanceValid(_staticInstance))
