@@ -7,7 +7,7 @@ public partial class Downloader : Node2D
 	[Export] public Label          DetailLabel;
 	[Export] public Button         RetryButton;
 
-	private const string ManifestUrl = "https://games.example/caseclicker/api/Packs.json";
+	private static string ManifestUrl => (string)ProjectSettings.GetSetting("update/manifest_url", "https://games.example/caseclicker/api/Packs.json");
 	private const string LoginScene  = "res://Scenes/login.tscn";
 
 	private bool _ok;

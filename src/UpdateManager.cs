@@ -45,6 +45,15 @@ public partial class UpdateManager : Node
         _downHttp.RequestCompleted += OnDownloadCompleted;
     }
 
+    public override void _Process(double delta)
+    {
+        // Fortschritt des laufenden Pack-Downloads abfragen
+        if (_currentPackName != "")
+        {
+            OnDownloadProgress(_downHttp.GetDownloadedBytes(), _downHttp.GetBodySize());
+        }
+    }
+
     public void SyncContent(string manifestUrlIn, string minAppVer = "0.0.1")
     {
         ManifestUrl = manifestUrlIn;
