@@ -20,7 +20,7 @@ namespace Riptide
     {
         private readonly string _logName;
         private readonly ConcurrentQueue<Message> _received = new ConcurrentQueue<Message>();
-        private Dictionary<ushort, Action<Message>> _handlers;
+        private readonly Dictionary<ushort, Action<Message>> _handlers = FindHandlers();
         private TcpClient _transport = new TcpClient();
         private Stream _stream;
         private volatile bool _connected, _connectedRaised, _ended;
@@ -38,7 +38,6 @@ namespace Riptide
             int colon = hostAddress.LastIndexOf(':');
             if (colon <= 0 || !ushort.TryParse(hostAddress.Substring(colon + 1), out ushort port))
                 return false;
-            _handlers = FindHandlers();
             string host = hostAddress.Substring(0, colon);
             new Thread(() => Run(host, port)) { IsBackground = true, Name = _logName }.Start();
             return true;

@@ -105,6 +105,7 @@ public class World
 		}
 		const string NotLoggedIn = NotLoggedInText;
 		Account acc = session.Account;
+		var before = (acc?.Gold, acc?.Xp, acc?.Cases.Values.Sum());
 
 		switch (request.Id)
 		{
@@ -143,7 +144,7 @@ public class World
 			{
 				Message r = Reply((ushort)ServerToClientId.PLAYER_DATA_RESPONSE);
 				if (acc == null) Answer(r, NotLoggedIn);
-				else r.AddBool(false).AddLong(acc.Cases.Values.Sum()).AddInt(acc.Gold).AddInt(acc.Xp).AddInt(acc.Level);
+				else PlayerData(r, acc);
 				break;
 			}
 			case (ushort)ClientToServerId.getCrateClicker:
@@ -322,8 +323,13 @@ public class World
 				Console.WriteLine($"Unbekannte Nachricht {request.Id}");
 				break;
 		}
+		// The header asks for the player's data only once, so changes to it are pushed.
+		if (acc != null && (acc.Gold, acc.Xp, acc.Cases.Values.Sum()) != before)
+			PlayerData(Reply((ushort)ServerToClientId.PLAYER_DATA_RESPONSE), acc);
 		return replies;
 	}
+
+	private static void PlayerData(Message r, Account acc) => r.AddBool(false).AddLong(acc.Cases.Values.Sum()).AddInt(acc.Gold).AddInt(acc.Xp).AddInt(acc.Level);
 
 	/// <summary>The common reply shape: an error flag, then the text only on error.</summary>
 	private static void Answer(Message reply, string error)
