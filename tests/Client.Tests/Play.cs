@@ -18,7 +18,7 @@ public sealed class Play : IDisposable
 
 	private readonly Process _process;
 	private readonly BlockingCollection<string> _lines = new();
-	private readonly StringWrittenLog _log = new();
+	private readonly Lines _log = new();
 
 	private Play(string program, string args, Func<string, bool> ready = null)
 	{
@@ -98,6 +98,16 @@ public sealed class Play : IDisposable
 		}
 	}
 
+	/// <summary>Plays as a guest once the buttons are unlocked, and waits for the game.</summary>
+	public Play Guest()
+	{
+		Until("Login", "Login/BTN_Guest (Button)");
+		while (Do("press Login/BTN_Guest").Contains("geht nicht"))
+			Do("wait 0.1");
+		Until("Game/Header", "Game/Header/GoldAmount", "text=");
+		return this;
+	}
+
 	/// <summary>A line of the tree at a path, or null.</summary>
 	public string Line(string path) => Do("tree " + path).Split('\n').FirstOrDefault(l => l.StartsWith(path + " "));
 
@@ -109,7 +119,7 @@ public sealed class Play : IDisposable
 		_process.WaitForExit();
 	}
 
-	private sealed class StringWrittenLog
+	private sealed class Lines
 	{
 		private readonly System.Text.StringBuilder _text = new();
 
