@@ -100,7 +100,7 @@ namespace Riptide
         {
             var handlers = new Dictionary<ushort, Action<Message>>();
             var methods = AppDomain.CurrentDomain.GetAssemblies()
-                .Where(a => !a.IsDynamic)
+                .Where(a => !a.IsDynamic && (a == typeof(Message).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == typeof(Message).Assembly.GetName().Name)))
                 .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic));
             foreach (MethodInfo method in methods)
