@@ -98,9 +98,9 @@ public static class Scenes
 
 		var tabs = Part<Control>(null, game, "Tabs");
 		var helper = Part<TranslationHelper>(null, game, "TranslationHelper");
-		var skins = Part<Skins>(helper, tabs, "Skins");
-		var cases = Part<Cases>(helper, tabs, "Cases");
-		var shop = Part<Shop>(helper, tabs, "Shop");
+		var skins = Part<Skins>(null, tabs, "SKINS");
+		var cases = Part<Cases>(null, tabs, "CASES");
+		var shop = Part<Shop>(null, tabs, "SHOP");
 		foreach (Control list in new Control[] { skins, cases, shop })
 		{
 			Part<Button>(list, list, "Refresh", b => b.Text = "REFRESH");
@@ -110,7 +110,7 @@ public static class Scenes
 		cases.Set("InventoryItem", Scene(BuildInventoryItem));
 		shop.Set("ShopItem", Scene(BuildInventoryItem));
 
-		var season = Part<Season>(helper, tabs, "Season");
+		var season = Part<Season>(null, tabs, "SEASON");
 		Part<Button>(season, season, "Refresh", b => b.Text = "REFRESH");
 		Part<Label>(season, season, "no_season_label", l => l.Text = "NO_SEASON");
 		var active = Part<Control>(season, season, "active_season");
@@ -127,9 +127,16 @@ public static class Scenes
 			return item;
 		}));
 
-		var settings = Part<Settings>(helper, tabs, "Settings");
+		var settings = Part<Settings>(null, tabs, "SETTINGS");
 		Part<HSlider>(settings, settings, "BGM_Volume", s => s.MaxValue = 1);
 		Part<Button>(settings, settings, "Save", b => b.Text = "SAVE");
+
+		// The tab pages are named by their title keys; TranslationHelper names them by their titles.
+		helper.Set("Skins", skins);
+		helper.Set("Cases", cases);
+		helper.Set("Shop", shop);
+		helper.Set("Season", season);
+		helper.Set("Settings", settings);
 
 		var collection = Part<Collection>(null, game, "Collection");
 		Part<TextureButton>(collection, collection, "CollectionShow");

@@ -39,7 +39,8 @@ public static class InProcess
 	/// <summary>The children that are not queued for freeing.</summary>
 	public static Node[] Live(Node parent) => parent.GetChildren().Where(c => !c.IsQueuedForDeletion()).ToArray();
 
-	public static Message Msg() => Message.Create(MessageSendMode.Reliable, 0);
+	/// <summary>A message for a handler, once the game is up to take it.</summary>
+	public static Message Msg() => Tree == null ? null : Message.Create(MessageSendMode.Reliable, 0);
 
 	public static byte[] Gzip(string text)
 	{

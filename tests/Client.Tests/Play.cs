@@ -108,6 +108,13 @@ public sealed class Play : IDisposable
 		return this;
 	}
 
+	/// <summary>Waits for the item below a path whose Name label shows the text, and gives its path.</summary>
+	public string Item(string path, string name)
+	{
+		string line = Until(path, "/Name (Label)", name).Split('\n').First(l => l.Contains("/Name (Label)") && l.Contains(name));
+		return line.Substring(0, line.IndexOf("/Name (Label)"));
+	}
+
 	/// <summary>A line of the tree at a path, or null.</summary>
 	public string Line(string path) => Do("tree " + path).Split('\n').FirstOrDefault(l => l.StartsWith(path + " "));
 
