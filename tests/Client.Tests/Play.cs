@@ -108,11 +108,12 @@ public sealed class Play : IDisposable
 		return this;
 	}
 
-	/// <summary>Waits for the item below a path whose Name label shows the text, and gives its path.</summary>
-	public string Item(string path, string name)
+	/// <summary>Waits for the item below a path whose label (Name unless given) shows the text, and gives its path.</summary>
+	public string Item(string path, string text, string label = "Name")
 	{
-		string line = Until(path, "/Name (Label)", name).Split('\n').First(l => l.Contains("/Name (Label)") && l.Contains(name));
-		return line.Substring(0, line.IndexOf("/Name (Label)"));
+		string part = $"/{label} (Label)";
+		string line = Until(path, part, text).Split('\n').First(l => l.Contains(part) && l.Contains(text));
+		return line.Substring(0, line.IndexOf(part));
 	}
 
 	/// <summary>A line of the tree at a path, or null.</summary>
