@@ -17,6 +17,7 @@ namespace Bunifu.Framework.UI
             container.Add(this);
         }
 
+        /// <summary>Kept as the designer sets it; the stand-in always drags the whole form.</summary>
         public bool Fixed { get; set; } = true;
         public bool Horizontal { get; set; } = true;
         public bool Vertical { get; set; } = true;
