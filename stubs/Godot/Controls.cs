@@ -151,7 +151,6 @@ namespace Godot
 
     public class GridContainer : Container
     {
-        public int Columns { get; set; } = 1;
     }
 
     public class Panel : Control
@@ -182,7 +181,6 @@ namespace Godot
 
     public class TextureButton : BaseButton
     {
-        public Texture2D TextureNormal { get; set; }
     }
 
     public class TextureRect : Control

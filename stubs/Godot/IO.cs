@@ -277,9 +277,8 @@ namespace Godot
     {
         public enum VSyncMode { Disabled, Enabled, Adaptive, Mailbox }
 
-        public static VSyncMode VSync { get; private set; } = VSyncMode.Enabled;
-
-        public static void WindowSetVsyncMode(VSyncMode vsyncMode, int windowId = 0) => VSync = vsyncMode;
+        /// <summary>Nothing is drawn, so there is nothing to sync.</summary>
+        public static void WindowSetVsyncMode(VSyncMode vsyncMode, int windowId = 0) { }
     }
 
     public static class AudioServer

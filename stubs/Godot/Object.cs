@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 
 namespace Godot
 {
-    public enum Error { Ok, Failed, Unavailable, Unconfigured, Unauthorized, ParameterRangeError, OutOfMemory, FileNotFound, FileBadDrive, FileBadPath, FileNoPermission, FileAlreadyInUse, FileCantOpen, FileCantWrite, FileCantRead, FileUnrecognized, FileCorrupt, FileMissingDependencies, FileEof, CantOpen, CantCreate, QueryFailed, AlreadyInUse, Locked, Timeout, CantConnect, CantResolve, ConnectionError, CantAcquireResource, CantFork, InvalidData, InvalidParameter, AlreadyExists, DoesNotExist, DatabaseCantRead, DatabaseCantWrite, CompilationFailed, MethodNotFound, LinkFailed, ScriptFailed, CyclicLink, InvalidDeclaration, DuplicateSymbol, ParseError, Busy }
+    public enum Error { Ok, FileNotFound = 7, CantOpen = 19, InvalidParameter = 31, DoesNotExist = 33, Busy = 44 }
 
     public enum PropertyHint { None }
 
@@ -194,9 +194,7 @@ namespace Godot
         public virtual void _ExitTree() { }
 
         public SceneTree GetTree() => _tree;
-        public bool IsInsideTree() => _tree != null;
         public Node GetParent() => _parent;
-        public int GetChildCount() => _children.Count;
         public List<Node> GetChildren() => _children.ToList();
         public bool IsQueuedForDeletion() => SceneTree.QueuedForDeletion(this);
 

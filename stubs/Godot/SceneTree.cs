@@ -23,8 +23,6 @@ namespace Godot
         private readonly List<Tween> _tweens = new();
         private string _nextScene;
 
-        public static SceneTree Instance { get; private set; }
-
         public new class SignalName : GodotObject.SignalName
         {
             public static readonly StringName ProcessFrame = "process_frame";
@@ -39,7 +37,7 @@ namespace Godot
         /// <summary>Starts the game: the autoloads in their order, then the main scene.</summary>
         public static SceneTree Boot()
         {
-            var tree = Instance = new SceneTree();
+            var tree = new SceneTree();
             SynchronizationContext.SetSynchronizationContext(tree._context);
             tree.Root.Enter(tree);
             foreach ((string name, string script) in ProjectSettings.Section("autoload"))

@@ -40,8 +40,6 @@ namespace Godot
         public Collections.Dictionary AsGodotDictionary() => Obj as Collections.Dictionary ?? new Collections.Dictionary();
         public Collections.Array AsGodotArray() => Obj as Collections.Array ?? new Collections.Array();
         public string[] AsStringArray() => Obj as string[] ?? System.Array.Empty<string>();
-        public byte[] AsByteArray() => Obj as byte[] ?? System.Array.Empty<byte>();
-        public GodotObject AsGodotObject() => Obj as GodotObject;
 
         /// <summary>The value as a given .NET type: for calls and fields reached by name.</summary>
         public object As(System.Type type)
@@ -88,7 +86,6 @@ namespace Godot
         public static explicit operator Collections.Dictionary(Variant v) => (Collections.Dictionary)v.Obj;
         public static explicit operator Collections.Array(Variant v) => (Collections.Array)v.Obj;
         public static explicit operator string[](Variant v) => v.AsStringArray();
-        public static explicit operator byte[](Variant v) => v.AsByteArray();
     }
 
     public sealed class StringName : IEquatable<StringName>

@@ -104,7 +104,7 @@ public static class Scenes
 		foreach (Control list in new Control[] { skins, cases, shop })
 		{
 			Part<Button>(list, list, "Refresh", b => b.Text = "REFRESH");
-			Part<GridContainer>(list, list, "Container", g => g.Columns = 5);
+			Part<GridContainer>(list, list, "Container");
 		}
 		skins.Set("InventoryItem", Scene(BuildInventoryItem));
 		cases.Set("InventoryItem", Scene(BuildInventoryItem));
