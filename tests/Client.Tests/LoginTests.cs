@@ -10,8 +10,8 @@ public class LoginTests
 		using (var client = Play.Client())
 		{
 			client.Until("Login", "Login/VersionLabel", "Version: 1.0.0");
-			client.Until("Login", "Login/BTN_Guest", "Play as guest");
-			Assert.DoesNotContain("disabled", client.Do("wait 0.5", "tree Login"));
+			client.Unlocked();
+			Assert.DoesNotContain("disabled", client.Do("tree Login"));
 			Assert.Null(client.Line("Login/ErrorLabel"));
 		}
 
@@ -30,9 +30,9 @@ public class LoginTests
 		using var server = Play.Server();
 		using (var client = Play.Client())
 		{
-			client.Until("Login", "Login/BTN_Signup (Button)");
-			client.Do("wait 0.5", "type Login/Mail spieler@example.org", "press Login/BTN_Signup", "wait 0.5");
-			Assert.Contains("E-Mail und Passwort angeben.", client.Log);
+			client.Unlocked();
+			client.Do("type Login/Mail spieler@example.org", "press Login/BTN_Signup");
+			client.Printed("E-Mail und Passwort angeben.");
 			Assert.NotNull(client.Line("Login"));
 
 			client.Do("type Login/Password geheim", "press Login/BTN_Signup");
@@ -41,9 +41,9 @@ public class LoginTests
 
 		using (var client = Play.Client())
 		{
-			client.Until("Login", "Login/BTN_Login (Button)");
-			client.Do("wait 0.5", "type Login/Mail spieler@example.org", "type Login/Password falsch", "press Login/BTN_Login", "wait 0.5");
-			Assert.Contains("Falsches Passwort.", client.Log);
+			client.Unlocked();
+			client.Do("type Login/Mail spieler@example.org", "type Login/Password falsch", "press Login/BTN_Login");
+			client.Printed("Falsches Passwort.");
 			Assert.NotNull(client.Line("Login"));
 
 			client.Do("type Login/Password geheim", "press Login/BTN_Login");
@@ -56,10 +56,8 @@ public class LoginTests
 	{
 		using var server = Play.Server();
 		string user = Play.NewFolder();
-		using (var client = Play.Client(user))
+		using (var client = Play.Client(user).Guest())
 		{
-			client.Until("Login", "Login/BTN_Guest (Button)");
-			client.Do("wait 0.5", "press Login/BTN_Guest");
 			client.Until("Game/Header", "Game/Header/GoldAmount", "\"200\"");
 			client.Until("Game/Tabs/Shop", "Game/Tabs/Shop/Container/InventoryItem (InventoryItem)");
 			client.Do("hover Game/Tabs/Shop/Container/InventoryItem", "press Game/Tabs/Shop/Container/InventoryItem/HoverControl/Sell");
@@ -68,12 +66,8 @@ public class LoginTests
 		string id = File.ReadAllText(Path.Combine(user, "device_id.txt"));
 		Assert.Matches("^[0-9a-f]{8}-[0-9a-f]{4}-4[0-9a-f]{3}-[89ab][0-9a-f]{3}-[0-9a-f]{12}$", id);
 
-		using (var client = Play.Client(user))
-		{
-			client.Until("Login", "Login/BTN_Guest (Button)");
-			client.Do("wait 0.5", "press Login/BTN_Guest");
+		using (var client = Play.Client(user).Guest())
 			client.Until("Game/Header", "Game/Header/GoldAmount", "\"150\"");
-		}
 		Assert.Equal(id, File.ReadAllText(Path.Combine(user, "device_id.txt")));
 	}
 }

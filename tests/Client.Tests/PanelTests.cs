@@ -30,13 +30,12 @@ public class PanelTests
 
 		string done = client.Item(Collections, "Retro Arcade Collection", "CName");
 		Assert.Contains("value=1 min=0 max=1", client.Line(done + "/CProgress"));
-		client.Do("press " + done + "/ClaimButton", "wait 0.5");
-		done = client.Item(Collections, "Retro Arcade Collection", "CName");
-		Assert.Contains("disabled", client.Line(done + "/ClaimButton"));
-		client.Do("press Game/Tabs/Cases/Refresh");
-		client.Until("Game/Tabs/Cases", "/Name (Label)", "Purple Case");
-		client.Do("press " + done + "/ClaimButton", "wait 0.5");
-		Assert.Contains("> geht nicht", client.Log);
+		client.Do("press " + done + "/ClaimButton");
+		client.Printed("Collection successfully claimed!");
+		client.Eventually(() => client.Block(Collections, "Retro Arcade Collection", "CName").Any(l => l.Contains("/ClaimButton (Button) text=\"Claim\" disabled")), "Sammlung abgeholt");
+		Assert.Contains("> geht nicht", client.Do("press " + client.Item(Collections, "Retro Arcade Collection", "CName") + "/ClaimButton"));
+		client.Do("wait 0.3", "press Game/Tabs/Cases/Refresh");
+		Assert.Contains("text=\"1\"", client.Block("Game/Tabs/Cases", "Purple Case").First(l => l.Contains("/QTY")));
 	}
 
 	[Fact]
@@ -51,12 +50,13 @@ public class PanelTests
 		string login = client.Item(Quests, "Log in today", "Label");
 		Assert.Contains("value=1 min=0 max=1", client.Line(login + "/Progress"));
 
-		client.Do("press " + login + "/Claim", "wait 0.5", "press Game/Tabs/Cases/Refresh");
+		client.Do("press " + login + "/Claim");
+		client.Printed("Quest successfully claimed!");
+		client.Do("press Game/Tabs/Cases/Refresh");
 		client.Do("press " + client.Item("Game/Tabs/Cases", "Standard Case"), "wait 0.3");
 		client.Do("press Game/Quests/QuestLayer/CloseButton", "press Game/Quests/QuestButton");
 		client.Until(Quests, "/Progress", "value=1 min=0 max=5");
-		login = client.Item(Quests, "Log in today", "Label");
-		Assert.Null(client.Line(login + "/Claim"));
+		Assert.DoesNotContain(client.Block(Quests, "Log in today", "Label"), l => l.Contains("/Claim ("));
 		Assert.Single(client.Log.Split('\n'), l => l.StartsWith("Quest successfully claimed!"));
 	}
 }

@@ -98,23 +98,50 @@ public sealed class Play : IDisposable
 		}
 	}
 
+	/// <summary>Waits until the version reply has unlocked the login buttons.</summary>
+	public void Unlocked() => Eventually(() => Line("Login/BTN_Guest")?.Contains("disabled") == false, "Login-Knöpfe frei");
+
 	/// <summary>Plays as a guest once the buttons are unlocked, and waits for the game.</summary>
 	public Play Guest()
 	{
-		Until("Login", "Login/BTN_Guest (Button)");
-		while (Do("press Login/BTN_Guest").Contains("geht nicht"))
-			Do("wait 0.1");
+		Unlocked();
+		Do("press Login/BTN_Guest");
 		Until("Game/Header", "Game/Header/GoldAmount", "text=");
 		return this;
 	}
 
-	/// <summary>Waits for the item below a path whose label (Name unless given) shows the text, and gives its path.</summary>
-	public string Item(string path, string text, string label = "Name")
+	/// <summary>Lets the game run until the check holds; fails after 20 seconds.</summary>
+	public void Eventually(Func<bool> check, string what)
+	{
+		var clock = Stopwatch.StartNew();
+		while (!check())
+		{
+			if (clock.Elapsed.TotalSeconds > 20)
+				throw new Xunit.Sdk.XunitException($"Nicht eingetreten: {what}\nLog:\n{_log}");
+			Do("wait 0.1");
+		}
+	}
+
+	/// <summary>Waits until the game has printed the text.</summary>
+	public void Printed(string text) => Eventually(() => Log.Contains(text), text);
+
+	/// <summary>
+	/// Waits for the item below a path whose label (Name unless given) shows the text, and gives the
+	/// item's lines from that one look: the item first, then its children.
+	/// </summary>
+	public string[] Block(string path, string text, string label = "Name")
 	{
 		string part = $"/{label} (Label)";
-		string line = Until(path, part, text).Split('\n').First(l => l.Contains(part) && l.Contains(text));
-		return line.Substring(0, line.IndexOf(part));
+		string[] tree = Until(path, part, text).Split('\n');
+		string line = tree.First(l => l.Contains(part) && l.Contains(text));
+		string item = line.Substring(0, line.IndexOf(part));
+		return tree.Where(l => l.StartsWith(item + " ") || l.StartsWith(item + "/")).ToArray();
 	}
+
+	/// <summary>The path of the item that Block finds.</summary>
+	public string Item(string path, string text, string label = "Name") => PathOf(Block(path, text, label)[0]);
+
+	public static string PathOf(string line) => line.Substring(0, line.IndexOf(" ("));
 
 	/// <summary>A line of the tree at a path, or null.</summary>
 	public string Line(string path) => Do("tree " + path).Split('\n').FirstOrDefault(l => l.StartsWith(path + " "));
