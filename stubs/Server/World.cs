@@ -12,6 +12,7 @@ using Riptide;
 
 public class World
 {
+	private const string NotLoggedIn = "Nicht eingeloggt.";
 	private static readonly JsonSerializerOptions DataFormat = new() { PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower };
 
 	public string Version { get; set; }
@@ -103,7 +104,6 @@ public class World
 			}
 			Reply((ushort)endId).AddBool(false).AddInt(all.Length);
 		}
-		const string NotLoggedIn = NotLoggedInText;
 		Account acc = session.Account;
 		var before = (acc?.Gold, acc?.Xp, acc?.Cases.Values.Sum());
 
@@ -397,7 +397,7 @@ public class World
 	private string ClaimTier(Account acc, int tier, string track)
 	{
 		TierDef t = SeasonActive ? Season.Tiers.Find(x => x.Tier == tier) : null;
-		if (acc == null) return NotLoggedInText;
+		if (acc == null) return NotLoggedIn;
 		if (t == null || (track != "free" && track != "premium")) return "Diese Stufe gibt es nicht.";
 		if (acc.SeasonClaims.Contains(tier + ":" + track)) return "Schon abgeholt.";
 		if (tier > acc.Level) return "Stufe noch nicht erreicht.";
@@ -409,8 +409,6 @@ public class World
 		else if (reward != null) acc.Gold += reward.Qty;
 		return null;
 	}
-
-	private const string NotLoggedInText = "Nicht eingeloggt.";
 
 	private object CollectionData(Account acc, CollectionDef c)
 	{
