@@ -86,16 +86,10 @@ public sealed class Play : IDisposable
 
 	public string Until(string path, double seconds, params string[] texts)
 	{
-		var clock = Stopwatch.StartNew();
-		while (true)
-		{
-			string output = Do("tree " + path);
-			if (output.Split('\n').Any(line => texts.All(line.Contains)))
-				return output;
-			if (clock.Elapsed.TotalSeconds > seconds)
-				throw new Xunit.Sdk.XunitException($"Nicht gesehen: {string.Join(" + ", texts)}\n{output}\nLog:\n{_log}");
-			Do("wait 0.1");
-		}
+		string output = "";
+		Eventually(() => (output = Do("tree " + path)).Split('\n').Any(line => texts.All(line.Contains)),
+			() => $"Nicht gesehen: {string.Join(" + ", texts)}\n{output}", seconds);
+		return output;
 	}
 
 	/// <summary>Waits until the version reply has unlocked the login buttons.</summary>
@@ -110,14 +104,16 @@ public sealed class Play : IDisposable
 		return this;
 	}
 
-	/// <summary>Lets the game run until the check holds; fails after 20 seconds.</summary>
-	public void Eventually(Func<bool> check, string what)
+	/// <summary>Lets the game run until the check holds; fails after the time (20 seconds unless given).</summary>
+	public void Eventually(Func<bool> check, string what) => Eventually(check, () => "Nicht eingetreten: " + what, 20);
+
+	private void Eventually(Func<bool> check, Func<string> failure, double seconds)
 	{
 		var clock = Stopwatch.StartNew();
 		while (!check())
 		{
-			if (clock.Elapsed.TotalSeconds > 20)
-				throw new Xunit.Sdk.XunitException($"Nicht eingetreten: {what}\nLog:\n{_log}");
+			if (clock.Elapsed.TotalSeconds > seconds)
+				throw new Xunit.Sdk.XunitException($"{failure()}\nLog:\n{_log}");
 			Do("wait 0.1");
 		}
 	}
