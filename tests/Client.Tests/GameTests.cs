@@ -80,9 +80,9 @@ public class GameTests
 		Assert.Contains("KNIFE_RUSTY_DEFAULT.png", reel.Split('\n').First(l => l.StartsWith(items[20].Split(' ')[0] + "/Sprite")));
 		Assert.Contains("gradient(0.94", reel.Split('\n').First(l => l.StartsWith(items[20].Split(' ')[0] + "/Color")));
 
-		client.Do("press CaseScene/CanvasLayer/OpenCaseButton", "wait 3");
-		Assert.Contains("playing", client.Do("tree CaseScene"));
-		Assert.NotNull(client.Line("CaseScene/CanvasLayer/SkipButton"));
+		string spinning = client.Do("press CaseScene/CanvasLayer/OpenCaseButton", "wait 3", "tree CaseScene");
+		Assert.Contains("playing", spinning);
+		Assert.Contains("CaseScene/CanvasLayer/SkipButton (", spinning);
 		client.Until("CaseScene", 15, "GetSkinButton", "Knife | Rusty");
 		Assert.Contains("Legendary.mp3 playing", client.Do("tree GlobalsMusicDirector"));
 		client.Do("press CaseScene/CanvasLayer/GetSkinButton");

@@ -52,8 +52,8 @@ public class TabTests
 
 		client.Do("hover " + item, "press " + item + "/HoverControl/Sell");
 		client.Until("Game/Header", "GoldAmount", "\"230\"");
-		client.Do("press Game/Tabs/Skins/Refresh", "wait 0.3");
-		Assert.DoesNotContain("InventoryItem", client.Do("tree " + Skins));
+		client.Do("press Game/Tabs/Skins/Refresh");
+		client.Eventually(() => !client.Do("tree " + Skins).Contains("InventoryItem"), "Skin verkauft");
 	}
 
 	[Fact]
