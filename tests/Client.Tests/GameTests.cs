@@ -82,7 +82,7 @@ public class GameTests
 
 		string spinning = client.Do("press CaseScene/CanvasLayer/OpenCaseButton", "wait 3", "tree CaseScene");
 		Assert.Contains("playing", spinning);
-		Assert.Contains("CaseScene/CanvasLayer/SkipButton (", spinning);
+		Assert.NotNull(Play.Line(spinning, "CaseScene/CanvasLayer/SkipButton"));
 		client.Until("CaseScene", 15, "GetSkinButton", "Knife | Rusty");
 		Assert.Contains("Legendary.mp3 playing", client.Do("tree GlobalsMusicDirector"));
 		client.Do("press CaseScene/CanvasLayer/GetSkinButton");

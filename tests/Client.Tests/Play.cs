@@ -140,7 +140,10 @@ public sealed class Play : IDisposable
 	public static string PathOf(string line) => line.Substring(0, line.IndexOf(" ("));
 
 	/// <summary>A line of the tree at a path, or null.</summary>
-	public string Line(string path) => Do("tree " + path).Split('\n').FirstOrDefault(l => l.StartsWith(path + " "));
+	public string Line(string path) => Line(Do("tree " + path), path);
+
+	/// <summary>The line at a path in a look already taken, or null.</summary>
+	public static string Line(string tree, string path) => tree.Split('\n').FirstOrDefault(l => l.StartsWith(path + " "));
 
 	public string Log => _log.ToString();
 

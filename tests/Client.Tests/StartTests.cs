@@ -37,9 +37,9 @@ public class StartTests
 
 			File.WriteAllText(Path.Combine(content, "Packs.json"), manifest);
 			client.Do("press Downloader/RetryButton");
-			string[] done = client.Until("Downloader", "Downloader/TitleLabel", "Update finished").Split('\n');
-			Assert.Contains(done, l => l.StartsWith("Downloader/ProgressBar ") && l.Contains("value=100"));
-			Assert.Contains(done, l => l.StartsWith("Downloader/DetailLabel ") && l.Contains("text=\"Ready\""));
+			string done = client.Until("Downloader", "Downloader/TitleLabel", "Update finished");
+			Assert.Contains("value=100", Play.Line(done, "Downloader/ProgressBar"));
+			Assert.Contains("text=\"Ready\"", Play.Line(done, "Downloader/DetailLabel"));
 			client.Until("Login", "Login/BTN_Login", "Log in");
 			Assert.True(File.Exists(Path.Combine(user, "packs", "base.pck")));
 		}
