@@ -18,6 +18,7 @@ public partial class CaseScene : Node2D
 
     private const int TickVoices = 32;
     private Tween _tween;
+    private float _lastReelX;
 
     [Signal]
     public delegate void CaseFinishedEventHandler(int @case, Godot.Collections.Dictionary entry);
@@ -153,6 +154,7 @@ public partial class CaseScene : Node2D
     private void OnGetSkinClick()
     {
         SetVisible(false);
+        EmitSignal(SignalName.CaseFinished, _id, _skinResult);
     }
 
     private void Skip()
@@ -179,16 +181,22 @@ public partial class CaseScene : Node2D
     {
         var _panelHalf = Panel.Size.X / 2.0f;
         var _panelCenterX = Panel.GlobalPosition.X + _panelHalf;
+        // How far the spin moved the reel since the last physics frame; Skip's jump and the reset
+        // for a new case are no spin and count as no movement.
+        float step = _tween != null && _tween.IsRunning() ? Reel.Position.X - _lastReelX : 0.0f;
+        _lastReelX = Reel.Position.X;
 
         foreach (Node child in Reel.GetChildren())
         {
             if (child is Control c)
             {
                 float center = c.GlobalPosition.X + c.Size.X / 2.0f;
-                // An item ticks once when its center comes within 5 pixels of the panel center.
+                float before = center - step;
+                // An item ticks once when its center comes within 5 pixels of the panel center, or
+                // passed it since the last frame, as it does at the fast middle of the spin.
                 // _seenItems stops repeats while it lingers there, so at the slow end of the spin
                 // a passing item still ticks only once.
-                if (Math.Abs(center - _panelCenterX) <= 5.0f)
+                if (Math.Min(center, before) - 5.0f <= _panelCenterX && _panelCenterX <= Math.Max(center, before) + 5.0f)
                 {
                     if (!_seenItems.Contains(c))
                     {

@@ -88,11 +88,13 @@ public partial class CollectionItem : HBoxContainer
 
     public void RequestSkins()
     {
-        // A cache hit sets Skins and calls UpdateUI again, which then builds the icons.
+        // A cache hit sets Skins and calls UpdateUI again, which then builds the icons; cached
+        // details without skins leave nothing to build.
         if (Collection.CachedCollectionDetails.TryGetValue(CollectionData.Id, out var cachedData))
         {
             this.Skins = cachedData.Skins;
-            UpdateUI();
+            if (Skins.Count > 0)
+                UpdateUI();
         }
         else
         {

@@ -22,4 +22,14 @@ public partial class Connection : Node
 	{
 		GetTree().ChangeSceneToFile("res://Scenes/download.tscn");
 	}
+
+	/// <summary>
+	/// The client outlives this scene; once it is left, a drop is GlobalsNetworking's to handle,
+	/// which brings this scene back.
+	/// </summary>
+	public override void _ExitTree()
+	{
+		GlobalsNetworking.Instance._Client.Connected -= OnConnected;
+		GlobalsNetworking.Instance._Client.Disconnected -= OnDisconnect;
+	}
 }

@@ -105,6 +105,8 @@ public partial class Quests : Control
 		if (isError)
 		{
 			GD.PrintErr("QUEST CLAIM ERROR: " + rawJson);
+			// Reloaded as after a claim, so the pressed button can be used again.
+			_staticInstance?.CallDeferred(nameof(onVisibilityChanged));
 			return;
 		}
 

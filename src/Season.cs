@@ -182,6 +182,7 @@ public partial class Season : Control
         {
             GD.PrintErr("Tier Data Finalization Error received.");
             _isReceivingTiers = false;
+            _isRefreshing = false;
             return;
         }
         // The UI is rebuilt only when the accumulated chunks add up exactly to the announced
@@ -434,7 +435,7 @@ public partial class Season : Control
             timeout -= 50;
         }
 
-        if (timeout <= 0)
+        if (timeout <= 0 && _isReceivingTiers)
         {
             GD.PrintErr("SafeSendRequest: Timeout beim Warten auf _isReceivingTiers.");
         }

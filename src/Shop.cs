@@ -40,8 +40,8 @@ public partial class Shop : Control
     }
 
     /// <summary>
-    /// Runs deferred on the main thread. The list is cleared and the flag reset only after every
-    /// item is built, so the next chunk starts a fresh batch.
+    /// Runs from the response handler on the main thread. The list is cleared and the flag reset
+    /// only after every item is built, so the next chunk starts a fresh batch.
     /// </summary>
     private void _UpdateUIFromReceivedShopItems()
     {
@@ -61,8 +61,6 @@ public partial class Shop : Control
                 GD.PrintErr("Fehler beim Instanziieren von ShopItem.");
             }
         }
-        // Reset here rather than in the response handler, because the deferred call reads the list
-        // after the handler has returned.
         _isReceivingShop = false;
         _receivedShopItems.Clear();
     }
@@ -98,9 +96,9 @@ public partial class Shop : Control
             return;
         }
 
-        // Deferred because Riptide handlers may run outside Godot's frame, where touching the
-        // scene tree directly is not allowed.
-        _staticInstance.CallDeferred(nameof(_UpdateUIFromReceivedShopItems));
+        // Built at once: handlers run in GlobalsNetworking's _Process on the main thread, and a
+        // batch arriving before a deferred build would be added to this one and drawn twice.
+        _staticInstance._UpdateUIFromReceivedShopItems();
     }
 
     [MessageHandler((ushort)ServerToClientId.shop_inventory_chunk)]

@@ -66,8 +66,7 @@ public partial class Skins : Control
                 GD.PrintErr("Fehler beim Instanziieren von InventoryItem.");
             }
         }
-        // Reset after the UI is built so a new request begins a clean batch. If it were reset
-        // earlier, a chunk arriving before this deferred call would clear the pending list.
+        // Reset after the UI is built so a new request begins a clean batch.
         _isReceivingSkins = false;
         _receivedSkins.Clear();
     }
@@ -102,8 +101,9 @@ public partial class Skins : Control
             return;
         }
 
-        // Deferred so scene-tree changes happen on Godot's main thread at idle time.
-        _staticInstance.CallDeferred(nameof(_UpdateUIFromReceivedSkins));
+        // Built at once: handlers run in GlobalsNetworking's _Process on the main thread, and a
+        // batch arriving before a deferred build would be added to this one and drawn twice.
+        _staticInstance._UpdateUIFromReceivedSkins();
     }
 
     [MessageHandler((ushort)ServerToClientId.skins_inventory_chunk)]

@@ -30,6 +30,7 @@ public partial class UpdateManager : Node
 
     private List<Godot.Collections.Dictionary> _packsQueue = new List<Godot.Collections.Dictionary>();
     private Dictionary<string, bool> _registeredTrPaths = new Dictionary<string, bool>();
+    private HashSet<string> _mountedPacks = new HashSet<string>();
 
     public override void _Ready()
     {
@@ -60,6 +61,7 @@ public partial class UpdateManager : Node
         MinAppVersion = minAppVer;
         _totalBytesDone = 0;
         _totalBytesExpected = 0;
+        _mountedPacks.Clear();
 
         EmitSignal(SignalName.StatusChanged, "Manifest laden …");
 
@@ -155,6 +157,9 @@ public partial class UpdateManager : Node
                 EmitSignal(SignalName.PackStarted, name);
                 bool mountedOk = ProjectSettings.LoadResourcePack(finalPath, true);
                 EmitSignal(SignalName.PackFinished, name, mountedOk);
+                if (mountedOk) _mountedPacks.Add(name + ".pck");
+                _totalBytesDone += pack.ContainsKey("size_bytes") ? pack["size_bytes"].AsInt64() : 0;
+                EmitSignal(SignalName.Progress, _totalBytesDone, Math.Max(_totalBytesExpected, 0));
                 if (mountedOk && wantsTr)
                 {
                     await RegisterAllTranslations();
@@ -196,7 +201,7 @@ public partial class UpdateManager : Node
             return; // Wird via OnDownloadCompleted fortgesetzt
         }
 
-        // Queue abgearbeitet
+        // Queue abgearbeitet: gemeldet werden nur die in diesem Lauf gemounteten Packs
         List<string> mounted = new List<string>();
         using DirAccess dir = DirAccess.Open(PacksDir);
         if (dir != null)
@@ -205,7 +210,7 @@ public partial class UpdateManager : Node
             string entry = dir.GetNext();
             while (entry != "")
             {
-                if (entry.EndsWith(".pck"))
+                if (entry.EndsWith(".pck") && _mountedPacks.Contains(entry))
                 {
                     mounted.Add(entry);
                 }
@@ -318,6 +323,7 @@ public partial class UpdateManager : Node
         // Mount
         bool mountedOk = ProjectSettings.LoadResourcePack(finalPath, true);
         EmitSignal(SignalName.PackFinished, name, mountedOk);
+        if (mountedOk) _mountedPacks.Add(name + ".pck");
 
         if (mountedOk && _currentWantsTr)
         {

@@ -164,6 +164,8 @@ namespace Godot
 
         public void Kill() => _killed = true;
 
+        public bool IsRunning() => !_killed && _steps.Count > 0;
+
         /// <summary>Advances the steps one after another; false once the tween is done.</summary>
         internal bool Step(double delta)
         {

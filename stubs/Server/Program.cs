@@ -26,6 +26,7 @@ public static class Program
 		while (true)
 		{
 			TcpClient socket = listener.AcceptTcpClient();
+			Console.WriteLine("Verbindung von " + socket.Client.RemoteEndPoint);
 			new Thread(() => Serve(world, socket)) { IsBackground = true }.Start();
 		}
 	}

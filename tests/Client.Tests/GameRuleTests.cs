@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Godot;
 using Xunit;
 
@@ -50,11 +51,13 @@ public class GameRuleTests
 	}
 
 	[Fact]
-	public void ReelPutsThePrizeTwentiethAndStopsItCentred()
+	public void ReelPutsThePrizeTwentiethTicksEachPassingItemAndHandsOnTheWin()
 	{
 		const string loot = "{\"drops\":[{\"name\":\"A_B\",\"rarity\":\"common\",\"local_image_path\":\"res://a.png\",\"weight\":1}]," +
 			"\"roll\":{\"skin\":{\"name\":\"P_Q\",\"rarity\":\"legendary\",\"local_image_path\":\"res://Assets/Sprites/UI/nothing.png\"}}}";
 		var scene = InProcess.Node<CaseScene>("/root/CaseScene");
+		var won = new List<(int, string)>();
+		scene.CaseFinished += (id, skin) => won.Add((id, skin["name"].AsString()));
 		foreach (bool skip in new[] { false, true })
 		{
 			InventoryItem.GetCaseDrops(InProcess.Msg().AddInt(7).AddBool(false).AddBytes(InProcess.Gzip(loot)));
@@ -63,6 +66,8 @@ public class GameRuleTests
 			Assert.Equal(24, items.Length);
 			Assert.Equal("res://Assets/Sprites/UI/nothing.png", items[20].GetNode<TextureRect>("Sprite").Texture.ResourcePath);
 			Assert.Equal(Color.FromString("#F1C40F", Colors.Black), ((GradientTexture2D)items[20].GetNode<TextureRect>("Color").Texture).Gradient.Colors[0]);
+			float middle = scene.Panel.GlobalPosition.X + scene.Panel.Size.X / 2;
+			int passing = items.Take(21).Count(i => ((Control)i).GlobalPosition.X + ((Control)i).Size.X / 2 > middle);
 
 			scene.OpenCaseButton.EmitSignal("pressed");
 			InProcess.Frames(3);
@@ -73,6 +78,9 @@ public class GameRuleTests
 			Assert.True(scene.GetSkinButton.Visible);
 			Assert.False(scene.SkipButton.Visible);
 			Assert.Equal("P | Q", scene.GetSkinButton.Text);
+			if (!skip) Assert.Equal(passing, scene.GetChildren().OfType<AudioStreamPlayer>().Count(p => p.Playing));
+			scene.GetSkinButton.EmitSignal("pressed");
+			Assert.Equal((7, "P_Q"), won.Last());
 		}
 	}
 }

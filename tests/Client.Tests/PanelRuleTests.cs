@@ -1,4 +1,7 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Godot;
 using Xunit;
 
@@ -29,6 +32,37 @@ public class PanelRuleTests
 	}
 
 	[Fact]
+	public void TierBatchErrorLetsTheNextPremiumBuyRefreshTheSeason()
+	{
+		InProcess.Frames(1);
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		Riptide.Client before = GlobalsNetworking.Instance._Client, client = new("TEST");
+		client.Connect("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+		using NetworkStream server = listener.AcceptTcpClient().GetStream();
+		server.ReadTimeout = 1000;
+		GlobalsNetworking.Instance._Client = client;
+		ushort Sent()
+		{
+			for (int i = 0; i < 200 && !server.DataAvailable; i++) { InProcess.Frames(1); Thread.Sleep(10); }
+			return Riptide.Message.ReadFrame(server).Id;
+		}
+		try
+		{
+			Season.OnPremiumBuyResponse(InProcess.Msg().AddBool(false));
+			Assert.Equal(13, Sent());
+			Season.OnGetRequestTiersResponse(InProcess.Msg().AddBool(true));
+			Season.OnPremiumBuyResponse(InProcess.Msg().AddBool(false));
+			Assert.Equal(13, Sent());
+		}
+		finally
+		{
+			GlobalsNetworking.Instance._Client = before;
+			listener.Stop();
+		}
+	}
+
+	[Fact]
 	public void CollectionChunkThatIsNotGzipAndDetailsErrorsChangeNothing()
 	{
 		var holder = InProcess.Node<Node>("/root/Game/Collection/CollectionControl/CollectionHolder");
@@ -44,6 +78,10 @@ public class PanelRuleTests
 		Collection.OnCollectionDetailsResponse(InProcess.Msg().AddInt(41).AddBool(true).AddBytes(InProcess.Gzip("Sammlung 41 gibt es nicht.")));
 		InProcess.Frames(1);
 		Assert.False(Collection.CachedCollectionDetails.ContainsKey(41));
+		Assert.Empty(InProcess.Live(item.ItemHolder));
+
+		Collection.OnCollectionDetailsResponse(InProcess.Msg().AddInt(41).AddBool(false).AddBytes(InProcess.Gzip("{\"collection_id\":41,\"skins\":[]}")));
+		InProcess.Frames(1);
 		Assert.Empty(InProcess.Live(item.ItemHolder));
 
 		Collection.OnCollectionDetailsResponse(InProcess.Msg().AddInt(41).AddBool(false).AddBytes(InProcess.Gzip("{\"collection_id\":41,\"skins\":[{\"skin_id\":1,\"qty_owned\":0}]}")));

@@ -5,7 +5,7 @@ using Xunit;
 public class StartTests
 {
 	[Fact]
-	public void ConnectsAndConnectsAgainWhenTheServerDrops()
+	public void ConnectsAndConnectsAgainOnceWhenTheServerDrops()
 	{
 		var server = Play.Server();
 		using var client = Play.Client();
@@ -15,6 +15,7 @@ public class StartTests
 		client.Until("", "Connection (Connection)");
 		using var again = Play.Server();
 		client.Until("", "Login (Login)");
+		Assert.Single(again.Log.Split('\n'), l => l.StartsWith("Verbindung von"));
 	}
 
 	[Fact]
