@@ -1,5 +1,7 @@
 // The client's host on the engine stand-in: boots the game and is its screen and mouse on the
-// console. Frames run in real time; commands are read a line at a time between frames.
+// console. Frames run in real time; commands are read a line at a time between frames. A host
+// that falls behind (a long frame, a busy machine) goes on from there instead of running the
+// missed frames back to back, so game time never jumps ahead of the console in a burst.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -48,6 +50,7 @@ public static class Host
 			tree.Iterate();
 			int ahead = (int)((frame + 1) * SceneTree.FrameTime * 1000 - clock.ElapsedMilliseconds);
 			if (ahead > 0) Thread.Sleep(ahead);
+			else if (ahead < -100) { clock.Restart(); frame = -1; }
 		}
 	}
 
