@@ -84,11 +84,9 @@ public partial class GlobalsHelper : Node
 
 	public Color GetSecondColorByQuality(string quality)
 	{
-		string color = _hex_for_rarity(quality);
-		int hexhex = 25;
 		// Appends "25" to the six-digit hex, so "#4A90E2" becomes "#4A90E225", which
 		// Color.FromString reads with an alpha byte of 0x25.
-		string secondhex = _hex_for_rarity(quality) + hexhex;
+		string secondhex = _hex_for_rarity(quality) + "25";
 		return Color.FromString(secondhex, Colors.White);
 	}
 	
@@ -113,7 +111,7 @@ public partial class GlobalsHelper : Node
 		return weapon + " | " + skin;
 	}
 	
-	public string GetorCreateDeviceId(){
+	public string GetOrCreateDeviceId(){
 		string path = "user://device_id.txt";
 		FileAccess file = null;
 		
@@ -132,7 +130,7 @@ public partial class GlobalsHelper : Node
 			}
 		}
 		
-		string newId = GeneratreUUID();
+		string newId = GenerateUUID();
 		
 		file = FileAccess.Open(path, FileAccess.ModeFlags.Write);
 		if (file != null){
@@ -144,9 +142,9 @@ public partial class GlobalsHelper : Node
 		return newId;
 	}
 	
-	public string GeneratreUUID(){
-		Crypto god = new Crypto();
-		byte[] bytes = god.GenerateRandomBytes(16);
+	public string GenerateUUID(){
+		Crypto crypto = new Crypto();
+		byte[] bytes = crypto.GenerateRandomBytes(16);
 		
 		// Sets the version nibble to 4 and the variant bits to 10, which gives a random RFC 4122
 		// UUID.
@@ -156,7 +154,6 @@ public partial class GlobalsHelper : Node
 		string hex = bytes.HexEncode();
 
 		// 32 hex characters split 8-4-4-4-12.
-		string uuid = $"{hex.Substr(0,8)}-{hex.Substr(8,4)}-{hex.Substr(12,4)}-{hex.Substr(16,4)}-{hex.Substr(20,12)}";
-		return uuid;
+		return $"{hex.Substr(0,8)}-{hex.Substr(8,4)}-{hex.Substr(12,4)}-{hex.Substr(16,4)}-{hex.Substr(20,12)}";
 	}
 }

@@ -86,7 +86,7 @@ public partial class Login : Node
 		message.AddString(Password.Text);
 		// Signup sends the device id as a third string after mail and password, so the server
 		// reads three fields for id 3.
-		message.AddString(GlobalsHelper.Instance.GetorCreateDeviceId());
+		message.AddString(GlobalsHelper.Instance.GetOrCreateDeviceId());
 		GlobalsNetworking.Instance._Client.Send(message);
 	}
 
@@ -94,7 +94,7 @@ public partial class Login : Node
 	{
 		Message message = Message.Create(MessageSendMode.Reliable, 4);
 		// Guest play sends only the device id, with no credentials.
-		message.AddString(GlobalsHelper.Instance.GetorCreateDeviceId());
+		message.AddString(GlobalsHelper.Instance.GetOrCreateDeviceId());
 		GlobalsNetworking.Instance._Client.Send(message);
 	}
 
