@@ -120,11 +120,11 @@ public partial class Game : Node2D
 	public event RequestResponseReceivedEventHandler RequestReceived;
 
 	private void onRequestReceived(Message message) {
-		string BGM = message.GetString();
-		string OS = message.GetString();
+		string bgmPath = message.GetString();
+		string overlayPath = message.GetString();
 
-		if (!string.IsNullOrEmpty(BGM)) {
-			BGMPlayer.Stream = GD.Load(BGM) as AudioStream;
+		if (!string.IsNullOrEmpty(bgmPath)) {
+			BGMPlayer.Stream = GD.Load(bgmPath) as AudioStream;
 			// Checked so repeated server responses do not attach the looping handler more than
 			// once.
 			if (!BGMPlayer.IsConnected("finished", Callable.From(onBGMPlayerFinished))) {
@@ -134,8 +134,8 @@ public partial class Game : Node2D
 		}
 
 		// An empty path means no overlay; a path that does not load as a PackedScene is ignored.
-		if (!string.IsNullOrEmpty(OS)) {
-			var openScene = GD.Load(OS) as PackedScene;
+		if (!string.IsNullOrEmpty(overlayPath)) {
+			var openScene = GD.Load(overlayPath) as PackedScene;
 			if (openScene != null) {
 				OverlayCanvas.AddChild(openScene.Instantiate());
 			}

@@ -1,7 +1,5 @@
 using Godot;
 using Riptide;
-using System.Data.Common;
-using System.Runtime.CompilerServices;
 
 
 public partial class Header : Panel
@@ -35,9 +33,9 @@ public partial class Header : Panel
 
 	private void onPlayerDataReceived(Message message)
 	{
-		var x = message.GetBool();
+		var isError = message.GetBool();
 
-		if (x)
+		if (isError)
 		{ // PlayerData does not exist, Error message recieved.
 			var errMessage = message.GetString();
 			
