@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Godot;
-using Godot.NativeInterop;
 using Riptide;
 
 public partial class Shop : Control
@@ -76,9 +75,9 @@ public partial class Shop : Control
             return;
         }
 
-        // A true status means the server failed. It is followed by an error text and no count.
-        bool status = message.GetBool();
-        if (status)
+        // A true flag means the server failed. It is followed by an error text and no count.
+        bool isError = message.GetBool();
+        if (isError)
         {
             _isReceivingShop = false;
             GD.PrintErr("Serverfehler beim Shop-Abruf: " + message.GetString());

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Godot;
-using Godot.NativeInterop;
 using Riptide;
 
 public partial class Skins : Control
@@ -80,10 +79,10 @@ public partial class Skins : Control
             return;
         }
 
-        bool status = message.GetBool();
+        bool isError = message.GetBool();
         // The server error path leaves the collected skins in the list. The next chunk clears
         // them, because the flag is false.
-        if (status)
+        if (isError)
         {
             _isReceivingSkins = false;
             GD.PrintErr("Serverfehler beim Inventar-Abruf: " + message.GetString());

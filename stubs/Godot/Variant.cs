@@ -159,10 +159,3 @@ namespace Godot.Collections
         public Array(System.Collections.Generic.IEnumerable<Variant> items) : base(items) { }
     }
 }
-
-namespace Godot.NativeInterop
-{
-    internal static class NativeFuncs
-    {
-    }
-}
