@@ -10,7 +10,7 @@ public partial class CaseScene : Node2D
 
     private Godot.Collections.Dictionary _drops = new Godot.Collections.Dictionary();
 
-    private Control _privateDropItem;
+    private Control _prizeItem;
 
     private List<Node> _seenItems = new List<Node>();
 
@@ -164,12 +164,12 @@ public partial class CaseScene : Node2D
             _tween.Kill();
             _tween = null;
         }
-        if (_privateDropItem == null)
+        if (_prizeItem == null)
             return;
         // Skip computes the same final position the tween would reach: the prize item's center
         // measured from the reel's left edge, placed at the panel's horizontal center. Killing the
         // tween first keeps it from writing the position after the jump.
-        float dropCenter = _privateDropItem.GlobalPosition.X - Reel.GlobalPosition.X + _privateDropItem.Size.X / 2.0f;
+        float dropCenter = _prizeItem.GlobalPosition.X - Reel.GlobalPosition.X + _prizeItem.Size.X / 2.0f;
         float targetX = Panel.Size.X / 2.0f - dropCenter;
         Reel.Position = new Vector2(targetX, Reel.Position.Y);
         // Called directly because a killed tween never emits Finished, so the reveal would
@@ -179,8 +179,7 @@ public partial class CaseScene : Node2D
 
     public override void _PhysicsProcess(double delta)
     {
-        var _panelHalf = Panel.Size.X / 2.0f;
-        var _panelCenterX = Panel.GlobalPosition.X + _panelHalf;
+        var panelCenterX = Panel.GlobalPosition.X + Panel.Size.X / 2.0f;
         // How far the spin moved the reel since the last physics frame; Skip's jump and the reset
         // for a new case are no spin and count as no movement.
         float step = _tween != null && _tween.IsRunning() ? Reel.Position.X - _lastReelX : 0.0f;
@@ -196,7 +195,7 @@ public partial class CaseScene : Node2D
                 // passed it since the last frame, as it does at the fast middle of the spin.
                 // _seenItems stops repeats while it lingers there, so at the slow end of the spin
                 // a passing item still ticks only once.
-                if (Math.Min(center, before) - 5.0f <= _panelCenterX && _panelCenterX <= Math.Max(center, before) + 5.0f)
+                if (Math.Min(center, before) - 5.0f <= panelCenterX && panelCenterX <= Math.Max(center, before) + 5.0f)
                 {
                     if (!_seenItems.Contains(c))
                     {
@@ -273,7 +272,6 @@ public partial class CaseScene : Node2D
         if (dropsArr.Count == 0)
         {
             GD.Print("ERROR2");
-            GD.Print("ERROR2");
             return;
         }
         var rng = new Random();
@@ -303,7 +301,7 @@ public partial class CaseScene : Node2D
         // The prize is kept separately so the spin and Skip can aim at it. It reads
         // local_image_path, rarity and name without checks, so a roll skin missing these keys
         // throws here.
-        _privateDropItem = AddCaseItem(ResourceLoader.Load<Texture2D>(_skinResult["local_image_path"].AsString()), _skinResult["rarity"].AsString());
+        _prizeItem = AddCaseItem(ResourceLoader.Load<Texture2D>(_skinResult["local_image_path"].AsString()), _skinResult["rarity"].AsString());
         GetSkinButton.Text = GlobalsHelper.Instance.TranslateWeapon(_skinResult["name"].AsString());
         for (int i = 0; i < 3; i++)
         {
@@ -319,7 +317,7 @@ public partial class CaseScene : Node2D
     private async void StartCaseOpen()
     {
         await ToSignal(GetTree(), SceneTree.SignalName.ProcessFrame);
-        if (_privateDropItem == null)
+        if (_prizeItem == null)
         {
             GD.PrintErr("Private drop item is null, cannot start case open.");
             return;
@@ -327,7 +325,7 @@ public partial class CaseScene : Node2D
         // Layout has settled after the awaited frame, so the prize item's global position is valid
         // here. It depends only on its offset inside the reel, so the reel's current position
         // cancels out.
-        float dropCenter = _privateDropItem.GlobalPosition.X - Reel.GlobalPosition.X + _privateDropItem.Size.X / 2.0f;
+        float dropCenter = _prizeItem.GlobalPosition.X - Reel.GlobalPosition.X + _prizeItem.Size.X / 2.0f;
         float targetX = Panel.Size.X / 2.0f - dropCenter;
         _tween = GetTree().CreateTween();
         // The first leg overshoots by 100 pixels past the target over 6 seconds; the second
