@@ -110,7 +110,7 @@ public partial class Season : Control
         // reads are sequential and skipping one shifts all later values.
         message.GetInt();  // season_id
         message.GetString(); // name
-        string _season_name = message.GetString(); // season name
+        string seasonName = message.GetString(); // season name
         message.GetString(); // starts_at
         message.GetString(); // ends_at
         message.GetInt(); // duration_days
@@ -128,7 +128,7 @@ public partial class Season : Control
             message.GetString();
         }
 
-        if (season_name != null) season_name.Text = Tr(_season_name);
+        if (season_name != null) season_name.Text = Tr(seasonName);
         
         if (buy_premium != null)
         {
@@ -343,8 +343,7 @@ public partial class Season : Control
 
     private void CreateTierItem(VBoxContainer container, PackedScene itemScene, Texture2D defaultTexture, int tier, string track, RewardData reward, bool isClaimed, bool isClaimable)
     {
-        Node node = itemScene.Instantiate();
-        var tierItem = node as SeasonItem;
+        var tierItem = itemScene.Instantiate() as SeasonItem;
         if (tierItem == null) return;
 
         tierItem.ItemTier = tier;

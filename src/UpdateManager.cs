@@ -426,7 +426,6 @@ public partial class UpdateManager : Node
             {
                 continue;
             }
-            entry = p["translations"];
             foreach (Variant tv in entry.AsGodotArray())
             {
                 string trPath = tv.AsString();
